@@ -885,7 +885,7 @@ namespace ReportSpamPlugin
             // object is released right after use.
             safeitem.SaveAs(tempfile, RedemptionSaveAsType.olRFC822);
 
-            if (safeitem != null)
+            if (safeitem != null && Marshal.IsComObject(safeitem))
             {
                 Marshal.ReleaseComObject(safeitem);
             }
@@ -1246,7 +1246,7 @@ namespace ReportSpamPlugin
             finally
             {
                 // Only the folder resolved here is released. The item belongs to the caller.
-                if (targetFolder != null)
+                if (targetFolder != null && Marshal.IsComObject(targetFolder))
                 {
                     // Release the references
                     Marshal.ReleaseComObject(targetFolder);
@@ -1373,7 +1373,7 @@ namespace ReportSpamPlugin
         {
             string url = string.Empty;
             Version newVersion = null;
-            string strURL = "https://www.vendor.example/outlook/version.xml";
+            string strURL = Settings.Default.UpdateURL;
 
             log.Info("XML URL: " + strURL);
             XmlTextReader textReader = null;
