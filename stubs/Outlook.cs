@@ -3,8 +3,8 @@
 // an outbox that receives what is sent. Only the members that the add-in, its start and the example
 // call are here.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -128,23 +128,15 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class Stores : IEnumerable<Store>
+    public class Stores : ReadOnlyCollection<Store>
     {
-        private readonly List<Store> stores = new List<Store>();
+        internal Stores() : base(new List<Store>())
+        {
+        }
 
         internal void Add(Store store)
         {
-            stores.Add(store);
-        }
-
-        public IEnumerator<Store> GetEnumerator()
-        {
-            return stores.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+            Items.Add(store);
         }
     }
 
@@ -216,12 +208,11 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class Folders : IEnumerable<Folder>
+    public class Folders : ReadOnlyCollection<Folder>
     {
         private readonly Folder parent;
-        private readonly List<Folder> folders = new List<Folder>();
 
-        internal Folders(Folder parent)
+        internal Folders(Folder parent) : base(new List<Folder>())
         {
             this.parent = parent;
         }
@@ -229,29 +220,19 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The folder with that name, or null when there is none.</summary>
         public Folder this[string name]
         {
-            get { return folders.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)); }
+            get { return Items.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)); }
         }
 
         public Folder Add(string name)
         {
             Folder folder = new Folder(parent.Store, name, parent.FolderPath + "\\" + name);
-            folders.Add(folder);
+            Items.Add(folder);
             return folder;
         }
 
         internal void Add(Folder folder)
         {
-            folders.Add(folder);
-        }
-
-        public IEnumerator<Folder> GetEnumerator()
-        {
-            return folders.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+            Items.Add(folder);
         }
     }
 
@@ -483,13 +464,15 @@ namespace Microsoft.Office.Interop.Outlook
             if (contentType.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase) && boundary.Success)
             {
                 string[] parts = body.Split(new[] { "--" + boundary.Groups[1].Value }, StringSplitOptions.None);
-                // The text before the first boundary is the preamble, the text after the last the epilogue.
+                // The text before the first boundary is the preamble, the text after the last the
+                // epilogue. The line break before a boundary belongs to the boundary.
                 for (int i = 1; i < parts.Length - 1; i++)
                 {
-                    Match blank = Regex.Match(parts[i], "\r?\n\r?\n");
+                    string part = Regex.Replace(parts[i], "\r?\n\\z", string.Empty);
+                    Match blank = Regex.Match(part, "\r?\n\r?\n");
                     if (blank.Success)
                     {
-                        ReadBody(parts[i].Substring(0, blank.Index), parts[i].Substring(blank.Index + blank.Length));
+                        ReadBody(part.Substring(0, blank.Index), part.Substring(blank.Index + blank.Length));
                     }
                 }
             }
@@ -527,11 +510,11 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class Attachments : IEnumerable<Attachment>
+    public class Attachments : ReadOnlyCollection<Attachment>
     {
-        private readonly List<Attachment> attachments = new List<Attachment>();
-
-        public int Count { get { return attachments.Count; } }
+        internal Attachments() : base(new List<Attachment>())
+        {
+        }
 
         /// <summary>
         /// Attaches a copy of the file's bytes, read at once. The position places the attachment
@@ -540,18 +523,8 @@ namespace Microsoft.Office.Interop.Outlook
         public Attachment Add(string source, OlAttachmentType type, int position, string displayName)
         {
             Attachment attachment = new Attachment(displayName, File.ReadAllBytes(source));
-            attachments.Add(attachment);
+            Items.Add(attachment);
             return attachment;
-        }
-
-        public IEnumerator<Attachment> GetEnumerator()
-        {
-            return attachments.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
