@@ -201,6 +201,14 @@ namespace Microsoft.Office.Interop.Outlook
 
         public List<object> Items { get; private set; }
 
+        /// <summary>Takes an item from the folder that held it, if any, and gives this folder, its new parent.</summary>
+        internal Folder Take(object item, object parent)
+        {
+            (parent as Folder)?.Items.Remove(item);
+            Items.Add(item);
+            return this;
+        }
+
         /// <summary>An explorer that shows this folder.</summary>
         public Explorer GetExplorer()
         {
@@ -449,10 +457,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public object Move(MAPIFolder destination)
         {
-            Folder folder = (Folder)destination;
-            (Parent as Folder)?.Items.Remove(this);
-            folder.Items.Add(this);
-            Parent = folder;
+            Parent = ((Folder)destination).Take(this, Parent);
             return this;
         }
 
@@ -502,10 +507,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public object Move(MAPIFolder destination)
         {
-            Folder folder = (Folder)destination;
-            (Parent as Folder)?.Items.Remove(this);
-            folder.Items.Add(this);
-            Parent = folder;
+            Parent = ((Folder)destination).Take(this, Parent);
             return this;
         }
     }
