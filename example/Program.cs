@@ -21,9 +21,12 @@ namespace ReportSpamExample
         {
             List<string> words = args.ToList();
             bool exchange = words.Remove("--exchange");
-            string[] labels = { "report", "Report Spam", "report-open", "Report Spam", "contact", "Contact support", "update", "Check for updates" };
-            int command = words.Count == 0 ? -1 : Array.IndexOf(labels, words[0]);
-            if (command < 0 || command % 2 != 0 || (words[0] == "report-open" && words.Count != 2) || (words[0] == "report" && words.Count < 2))
+            // The label of the button that each command clicks.
+            Dictionary<string, string> labels = new Dictionary<string, string>
+            {
+                { "report", "Report Spam" }, { "report-open", "Report Spam" }, { "contact", "Contact support" }, { "update", "Check for updates" }
+            };
+            if (words.Count == 0 || !labels.ContainsKey(words[0]) || (words[0] == "report-open" && words.Count != 2) || (words[0] == "report" && words.Count < 2))
             {
                 Console.Error.WriteLine(Usage);
                 return 2;
@@ -48,7 +51,7 @@ namespace ReportSpamExample
             {
                 ((MailItem)items[0]).Display(false);
             }
-            OutlookHost.Click(application, ribbon, labels[command + 1]);
+            OutlookHost.Click(application, ribbon, labels[words[0]]);
 
             Print(application, store);
             addIn.Unload();
