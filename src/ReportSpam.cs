@@ -175,7 +175,7 @@ namespace ReportSpamPlugin
                 log.Info("unable to convert spam message to MESSAGE_DATA");
             }
 
-            if (!isConvertSucceed)
+            if (!isConvertSucceed && !isNeedHotfix && !isOutOfMemory)
             {
                 MessageBox.Show(Properties.Resources.E005_Mail_Proceess_Error, String.Format(Resources.I007_ErrorHeaderDialog, Settings.Default.Branding),
                                   MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -203,7 +203,7 @@ namespace ReportSpamPlugin
             {
                 if (!String.IsNullOrEmpty(data.mimedata))
                 {
-                    File.WriteAllText(tempEMLFile, data.mimedata);
+                    File.WriteAllText(tempEMLFile, data.mimedata, data.original_mime ? Encoding.GetEncoding(28591) : new UTF8Encoding());
 
                     FileInfo info = new FileInfo(tempEMLFile);
                     log.Info("Maximum of attachment size: " + limitAttachSize);
@@ -470,7 +470,7 @@ namespace ReportSpamPlugin
                                     if (isConvertSucceed)
                                     {
                                         // Write the stream to an eml file.
-                                        File.WriteAllText(tempEMLFile, data.mimedata);
+                                        File.WriteAllText(tempEMLFile, data.mimedata, data.original_mime ? Encoding.GetEncoding(28591) : new UTF8Encoding());
 
                                         // Check the EML file size.
                                         FileInfo info = new FileInfo(tempEMLFile);
@@ -792,7 +792,7 @@ namespace ReportSpamPlugin
                     ret.body = htmlbody;
                 }
 
-                ASCIIEncoding encoding = new ASCIIEncoding();
+                Encoding encoding = Encoding.GetEncoding(28591);
                 object data = null;
 
                 if (mailitem != null)
@@ -810,8 +810,8 @@ namespace ReportSpamPlugin
                     object[] objects = (object[])data;
                     byte[] bytes = new byte[objects.GetLength(0)];
                     Array.Copy(objects, bytes, objects.GetLength(0));
-                    // ASCIIEncoding maps each byte above 0x7F to '?'. Only 7-bit content comes
-                    // through unchanged.
+                    // ISO-8859-1 maps each byte to the character of the same value, so 8-bit and
+                    // UTF-8 content comes through unchanged when it is written back the same way.
                     fullmime = encoding.GetString(bytes);
                 }
 
@@ -1175,7 +1175,7 @@ namespace ReportSpamPlugin
             cur = Globals.ThisAddIn.Application.Session.Folders[names[0]] as Outlook.Folder;
 
             // Iterate through all the nodes in the path.
-            if (cur != null && names.Count() > 1)
+            if (cur != null && fld != null && names.Count() > 1)
             {
                 for (int i = 1; i <= names.GetUpperBound(0); i++)
                 {

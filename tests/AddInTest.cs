@@ -58,7 +58,7 @@ namespace ReportSpamPlugin.Tests
         {
             string path = Path.Combine(mailFolder, Guid.NewGuid() + ".eml");
             File.WriteAllText(path, "From: sender@spam.example\r\nTo: user@mailbox.example\r\nSubject: " + subject
-                + "\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=\"us-ascii\"\r\n\r\n" + body + "\r\n");
+                + "\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=\"utf-8\"\r\n\r\n" + body + "\r\n");
             return path;
         }
 

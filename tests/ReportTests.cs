@@ -44,7 +44,7 @@ namespace ReportSpamPlugin.Tests
         public void ReportFromList_AttachesEachSourceAndDeletesOriginals()
         {
             string first = Eml("Cheap watches", "Buy watches");
-            string second = Eml("You won", "Claim your prize");
+            string second = Eml("You won", "Claim your prize: 100 €");
             Select(null, first, second);
 
             Assert.Empty(Click("Report Spam"));
@@ -65,7 +65,7 @@ namespace ReportSpamPlugin.Tests
         [Fact]
         public void ReportOpenMessage_AttachesItAndDeletesIt()
         {
-            string path = Eml("Open spam", "Buy now");
+            string path = Eml("Open spam", "Buy now, only 5 €");
             MailItem item = (MailItem)OutlookHost.Load(Outlook, Inbox, new[] { path }).Single();
             item.Display(false);
 
