@@ -51,7 +51,7 @@ namespace ReportSpamPlugin
         /// Method that handles the Following events
         /// 1) Explorer NewInspector
         /// 2) Inspector NewInspector
-        /// triggers the NewExplorerEventHandler method
+        /// triggers the NewExplorerEventHandler or NewInspectorEventHandler method
         /// </summary>
         public void ReportSpamClick()
         {
@@ -77,7 +77,7 @@ namespace ReportSpamPlugin
                     log.Info("Report the spam message on inspector context.");
 
                     // Execute code for the Inspector object.
-                    NewExplorerEventHandler((Inspector)window);
+                    NewInspectorEventHandler((Inspector)window);
                 }
             }
             catch (Exception ex)
@@ -105,7 +105,7 @@ namespace ReportSpamPlugin
         /// Handle Inspector NewInspector event.
         /// </summary>
         /// <param name="inspector">inspector instance</param>
-        public void NewExplorerEventHandler(Inspector inspector)
+        public void NewInspectorEventHandler(Inspector inspector)
         {
             bool isConvertSucceed = true;     // Convert to .eml file succeed
             
@@ -193,7 +193,7 @@ namespace ReportSpamPlugin
                 MessageBox.Show(Properties.Resources.E003_MoveInboxRequired, String.Format(Resources.I007_ErrorHeaderDialog, Settings.Default.Branding),
                                   MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                DeleleTempFiles(tempEMLFile, true, true);
+                DeleteTempFiles(tempEMLFile, true, true);
                 return;
             }
 
@@ -240,7 +240,7 @@ namespace ReportSpamPlugin
             // Delete message header stream file
             // Delete EML file
 
-            DeleleTempFiles(tempEMLFile, true, true);
+            DeleteTempFiles(tempEMLFile, true, true);
 
             if (sendMessage)
             {
@@ -310,7 +310,7 @@ namespace ReportSpamPlugin
                 // Get Temp path
                 string tempPath = Path.GetTempPath();
 
-                List<MailItem> atachedItems = new List<MailItem>();
+                List<MailItem> attachedItems = new List<MailItem>();
                 List<MailItem> mailItems = new List<MailItem>();
 
                 // Build folder path without the leading backslashes.
@@ -489,7 +489,7 @@ namespace ReportSpamPlugin
                                             emlSize = totalAttachSize;
 
                                             // Add the MailItem to the attached list.
-                                            atachedItems.Add(mail);
+                                            attachedItems.Add(mail);
 
                                             log.Info(string.Format("Attach EML file '{0}' to mail item.", tempEMLFile));
                                             mailItem.Attachments.Add(tempEMLFile, OlAttachmentType.olByValue, 1, mail.Subject + ".eml");
@@ -515,7 +515,7 @@ namespace ReportSpamPlugin
 
                                 // Delete message header stream file
                                 // Delete EML file
-                                DeleleTempFiles(tempEMLFile, true, true);
+                                DeleteTempFiles(tempEMLFile, true, true);
                             }
 
                             // This flag holds the result of the last message processed only, which
@@ -638,7 +638,7 @@ namespace ReportSpamPlugin
 
                                 // Originals are deleted or moved only after Send. A message that
                                 // was skipped for size or a failed conversion stays where it was.
-                                foreach (var itemSpam in atachedItems)
+                                foreach (var itemSpam in attachedItems)
                                 {
                                     DeleteMessage(itemSpam);
                                 }
@@ -675,7 +675,7 @@ namespace ReportSpamPlugin
         /// <param name="path">path of eml temp file</param>
         /// <param name="hasMessageTemp">status flag of txt temp file</param>
         /// <param name="isDeleteLoop">flag indicating whether it is deleted in the loop or not.</param>
-        private void DeleleTempFiles(String path, bool hasMessageTemp, bool isDeleteLoop)
+        private void DeleteTempFiles(String path, bool hasMessageTemp, bool isDeleteLoop)
         {
             // Check to see if file exists
             if (isDeleteLoop)
@@ -865,12 +865,12 @@ namespace ReportSpamPlugin
             return ret;
         }
 
-        bool RebuildMIME(ref MESSAGE_DATA data, String tempdir2, Microsoft.Office.Interop.Outlook._MailItem mailitem)
+        bool RebuildMIME(ref MESSAGE_DATA data, String tempDir, Microsoft.Office.Interop.Outlook._MailItem mailitem)
         {
             log.Info("Unable to retrieve full MIME. Rebuilding");
-            // This is the same messagetemp.txt that DeleleTempFiles removes from the system temp
+            // This is the same messagetemp.txt that DeleteTempFiles removes from the system temp
             // folder when it is given that folder.
-            String tempfile = Path.Combine(tempdir2, "messagetemp.txt");
+            String tempfile = Path.Combine(tempDir, "messagetemp.txt");
 
             // Set as plain text to correct HTML content body messed.
             if (mailitem.BodyFormat == OlBodyFormat.olFormatRichText)
@@ -921,13 +921,12 @@ namespace ReportSpamPlugin
         {
             bool ret = false;
             String delimiter = "\r\n\r\n";
-            String temp = mime;
             String[] split = { delimiter };
 
             // sprit string into 2 parts: header and body
-            String[] strs = temp.Split(split, 2, StringSplitOptions.None);
-            String temp1 = strs[0].ToString();
-            String temp2 = strs[1].ToString();
+            String[] strs = mime.Split(split, 2, StringSplitOptions.None);
+            String header = strs[0];
+            String body = strs[1];
 
             // Extract the filds
             String contenttype = string.Empty;
@@ -936,17 +935,17 @@ namespace ReportSpamPlugin
             log.Info("Extracting Content parts");
 
             // The important headers to extract and replace are Content-type and Content-description
-            if (ExtractContentType(temp1, ref contenttype, ref contentdescrip))
+            if (ExtractContentType(header, ref contenttype, ref contentdescrip))
             {
                 log.Info("Replacing Content parts");
 
                 // If we have previous headers from the base64 decode.
                 if (!String.IsNullOrEmpty(headers))
                 {
-                    temp1 = headers;
+                    header = headers;
                 }
 
-                ret = ReplaceContentType(ref temp1, contenttype, contentdescrip);
+                ret = ReplaceContentType(ref header, contenttype, contentdescrip);
             }
             else
             {
@@ -958,7 +957,7 @@ namespace ReportSpamPlugin
             {
                 log.Info("Contructing new headers.");
                 // this new string is our 'final' MIME message
-                mime = temp1 + delimiter + temp2;
+                mime = header + delimiter + body;
             }
             else
             {
@@ -968,7 +967,7 @@ namespace ReportSpamPlugin
             return true;
         }
 
-        bool ExtractContentType(String headers, ref String temp, ref String temp2)
+        bool ExtractContentType(String headers, ref String contenttype, ref String contentdescrip)
         {
             // look at all parts of the assemble full MIME, from the end (by headers above  this point)
             // collect headers and store them in a buffer , until we find an the start of the next header, thee beginning
@@ -988,12 +987,12 @@ namespace ReportSpamPlugin
                     if (i < matches.Count - 1)
                     {
                         // subtract and extract
-                        temp = headers.Substring(matches[i].Index, (matches[i + 1].Index - matches[i].Index));
+                        contenttype = headers.Substring(matches[i].Index, (matches[i + 1].Index - matches[i].Index));
                     }
                     else if (i == matches.Count - 1)
                     {
                         // subtract and extract
-                        temp = headers.Substring(matches[i].Index, headers.Length - matches[i].Index);
+                        contenttype = headers.Substring(matches[i].Index, headers.Length - matches[i].Index);
                     }
                 }
                 else if (temphdrname.Contains("content-description"))
@@ -1002,19 +1001,19 @@ namespace ReportSpamPlugin
                     if (i < matches.Count - 1)
                     {
                         // subtract and extract
-                        temp2 = headers.Substring(matches[i].Index, (matches[i + 1].Index - matches[i].Index));
+                        contentdescrip = headers.Substring(matches[i].Index, (matches[i + 1].Index - matches[i].Index));
                     }
                     else if (i == matches.Count - 1)
                     {
                         // subtract and extract
-                        temp2 = headers.Substring(matches[i].Index, headers.Length - matches[i].Index);
+                        contentdescrip = headers.Substring(matches[i].Index, headers.Length - matches[i].Index);
                     }
                 }
             }
 
-            // Content-Type is required to continue. A missing Content-Description leaves temp2
+            // Content-Type is required to continue. A missing Content-Description leaves contentdescrip
             // empty, and only the type is appended later.
-            if (temp.Length == 0)
+            if (contenttype.Length == 0)
             {
                 return false;
             }
