@@ -773,7 +773,7 @@ namespace ReportSpamPlugin
                         String[] strs = allheaders.Split(split, 2, StringSplitOptions.None);
                         if (strs.Length > 1)
                         {
-                            headers = strs[0].ToString();
+                            headers = strs[0];
                         }
                         else
                         {
@@ -1260,7 +1260,6 @@ namespace ReportSpamPlugin
         /// <returns>The unique file name</returns>
         private string GenerateFileName(string fileName)
         {
-            string genName = string.Empty;
             int i = 0;
 
             int fileNameIndex = 0;
@@ -1283,7 +1282,7 @@ namespace ReportSpamPlugin
                     checkFileName = _fileNameCollection[i].Substring(0, lastUnderScoreIdx);
                 }
 
-                if (checkFileName.ToString().Equals(fileName))
+                if (checkFileName.Equals(fileName))
                 {
                     // Get the last search index
                     strIndex = _fileNameCollection[i].Substring(lastUnderScoreIdx + 1, (_fileNameCollection[i].Length - lastUnderScoreIdx - 1));
@@ -1308,9 +1307,7 @@ namespace ReportSpamPlugin
 
             // After either branch, position i holds the name just produced: the newly inserted
             // entry or the updated existing one.
-            genName = _fileNameCollection[i];
-
-            return genName;
+            return _fileNameCollection[i];
         }
 
         /// <summary>
