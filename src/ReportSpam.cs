@@ -1347,8 +1347,7 @@ namespace ReportSpamPlugin
             {
                 Outlook.Application app = new Outlook.Application();
                 Microsoft.Office.Interop.Outlook._MailItem mailItem =
-                    (Microsoft.Office.Interop.Outlook._MailItem)app.CreateItem(
-                        Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+                    app.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
 
                 mailItem.Subject = "OP Support Request";
                 mailItem.To = "support@vendor.example";
