@@ -29,6 +29,10 @@ namespace ReportSpamPlugin
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(ReportSpam));
 
+        // ISO-8859-1 maps each byte to the character of the same value. The full source is read
+        // and its .eml written back with it, so 8-bit and UTF-8 content comes through unchanged.
+        private static readonly Encoding SourceEncoding = Encoding.GetEncoding(28591);
+
         // Collection contains names of converted files that are used to check for duplicate names.
         private List<string> _fileNameCollection;
 
@@ -203,7 +207,7 @@ namespace ReportSpamPlugin
             {
                 if (!String.IsNullOrEmpty(data.mimedata))
                 {
-                    File.WriteAllText(tempEMLFile, data.mimedata, data.original_mime ? Encoding.GetEncoding(28591) : new UTF8Encoding());
+                    File.WriteAllText(tempEMLFile, data.mimedata, data.original_mime ? SourceEncoding : new UTF8Encoding());
 
                     FileInfo info = new FileInfo(tempEMLFile);
                     log.Info("Maximum of attachment size: " + limitAttachSize);
@@ -470,7 +474,7 @@ namespace ReportSpamPlugin
                                     if (isConvertSucceed)
                                     {
                                         // Write the stream to an eml file.
-                                        File.WriteAllText(tempEMLFile, data.mimedata, data.original_mime ? Encoding.GetEncoding(28591) : new UTF8Encoding());
+                                        File.WriteAllText(tempEMLFile, data.mimedata, data.original_mime ? SourceEncoding : new UTF8Encoding());
 
                                         // Check the EML file size.
                                         FileInfo info = new FileInfo(tempEMLFile);
@@ -792,7 +796,6 @@ namespace ReportSpamPlugin
                     ret.body = htmlbody;
                 }
 
-                Encoding encoding = Encoding.GetEncoding(28591);
                 object data = null;
 
                 if (mailitem != null)
@@ -810,9 +813,7 @@ namespace ReportSpamPlugin
                     object[] objects = (object[])data;
                     byte[] bytes = new byte[objects.GetLength(0)];
                     Array.Copy(objects, bytes, objects.GetLength(0));
-                    // ISO-8859-1 maps each byte to the character of the same value, so 8-bit and
-                    // UTF-8 content comes through unchanged when it is written back the same way.
-                    fullmime = encoding.GetString(bytes);
+                    fullmime = SourceEncoding.GetString(bytes);
                 }
 
                 // An empty or missing full MIME falls back to a rebuild from the item through
